@@ -45,7 +45,8 @@ namespace Landfall.TABS
             locator.services.Add(new SaveLoaderService());
         }
 
-        static SoundBank Bank(string name, string category, string sound, AudioMixerGroup mixerGroup) => new SoundBank
+        // A bank of one category holding one sound with one clip of 1 s.
+        public static SoundBank Bank(string name, string category, string sound, AudioMixerGroup mixerGroup) => new SoundBank
         {
             name = name,
             Categories = new[]

@@ -63,9 +63,9 @@ namespace MementoPueritiaeScripts
             do
             {
                 List<AudioClip> toPlay = PickRandomClips();
-                // With no clips this waits one frame and loops again, so an empty list is checked
-                // every frame while loopSequence is set.
-                if (toPlay.Count == 0)
+                // With no clip that can play (none picked, or only missing ones) this waits one
+                // frame and loops again, so the list is checked every frame while loopSequence is set.
+                if (toPlay.TrueForAll(clip => clip == null))
                     yield return null;
 
                 foreach (var clip in toPlay)
