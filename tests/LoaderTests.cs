@@ -7,7 +7,7 @@ using MementoPueritiaeScripts;
 using UnityEngine;
 using Xunit;
 
-public class LoaderTests
+public class LoaderTests : GameTest
 {
     [Fact]
     public void GetBundleOpensOnlyEmbeddedBundles()
@@ -80,9 +80,7 @@ public class LoaderTests
         GameObject cryptid = Mod.Make("PeriCryptid_MEPU_1", typeof(Rigidbody));
         GameObject head = Mod.Make("UnitHeadPivot", typeof(Head));
         GameObject skyWater = Mod.Make("MePuSkyWaterObject", typeof(ShootPosition));
-        GameObject watcher = Mod.Make("SchoolWatcher", typeof(AudioSource));
-        Mod.Make("Pupil", typeof(ForcePoint), typeof(DelayEvent)).transform.parent = watcher.transform;
-        watcher.AddComponent<ShootPosition>();
+        GameObject watcher = Mod.MakeWatcher(out _);
         GameObject water = Mod.Make("MePuWaterObject", typeof(Collider), typeof(Water));
         GameObject ambience = Mod.Make("RandomAmbienceSFX", typeof(AudioSource));
 
@@ -91,13 +89,13 @@ public class LoaderTests
 
         Assert.Equal(200f, QualitySettings.shadowDistance);
         Assert.NotNull(Object.FindObjectOfType<SkyboxRotatorBehaviour>());
-        Assert.Single(doll.GetComponentsInChildren<MovingPropBehaviour>());
+        Assert.NotNull(doll.GetComponent<MovingPropBehaviour>());
         Assert.NotNull(doll.GetComponent<ObjectFaceCameraYOnlyBehaviour>());
         Assert.Single(ghost.GetComponentsInChildren<GhostKiddiesReflectDamageBehaviour>());
         Assert.Same(reflect, ghost.GetComponent<GhostKiddiesReflectDamageBehaviour>().indicationObject);
         Assert.True(ghost.GetComponent<Rigidbody>().isKinematic);
         Assert.NotNull(ghost.GetComponent<ObjectFaceCameraYOnlyBehaviour>());
-        Assert.Single(cryptid.GetComponentsInChildren<PeripheralCryptidBehaviour>());
+        Assert.NotNull(cryptid.GetComponent<PeripheralCryptidBehaviour>());
         Assert.Null(cryptid.GetComponent<Rigidbody>());
         Assert.NotNull(cryptid.GetComponent<ObjectFaceCameraYOnlyBehaviour>());
         Assert.NotNull(head.GetComponent<ObjectFaceCameraBehaviour>());

@@ -17,8 +17,6 @@ static class Mod
 
     public static Loader Start(params UnityEngine.Object[] assets)
     {
-        Engine.Reset();
-        Loader.enableDebug = false;
         AssetBundle.Build("mementopueritiaeassetsbundle", assets);
         Chainloader.LoadPlugins(Assembly.Load("MementoPueritiae"));
         Game.Start();
@@ -52,6 +50,14 @@ static class Mod
         return go.GetComponent<Unit>();
     }
 
+    public static GameObject MakeWatcher(out DelayEvent pupil)
+    {
+        GameObject watcher = Make("SchoolWatcher", typeof(AudioSource), typeof(ShootPosition));
+        pupil = Make("Pupil", typeof(ForcePoint), typeof(DelayEvent)).GetComponent<DelayEvent>();
+        pupil.transform.parent = watcher.transform;
+        return watcher;
+    }
+
     public static AudioClip Clip(string name) => AudioClip.Create(name, 1000, 1, 1000, false);
 
     public static string Log(Action action)
@@ -68,5 +74,17 @@ static class Mod
             Console.SetOut(console);
         }
         return writer.ToString();
+    }
+}
+
+/// <summary>
+/// Each test plays in a new game: nothing is left of the test before.
+/// </summary>
+public abstract class GameTest
+{
+    protected GameTest()
+    {
+        Engine.Reset();
+        Loader.enableDebug = false;
     }
 }

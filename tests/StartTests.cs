@@ -7,12 +7,11 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class StartTests
+public class StartTests : GameTest
 {
     [Fact]
     public void PluginWaitsForTheGameThenLoadsTheBundleMaps()
     {
-        Engine.Reset();
         var map = new MapAsset { name = "MEPU_OrigamiPlayground", MapName = "Origami Playground", Entity = { GUID = new DatabaseID(77, 1) } };
         AssetBundle.Build("mementopueritiaeassetsbundle", map);
         Chainloader.LoadPlugins(Assembly.Load("MementoPueritiae"));
