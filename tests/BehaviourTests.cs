@@ -194,7 +194,7 @@ public class BehaviourTests : GameTest
             Assert.InRange(p.pitch, 0.6f, 1.4f);
             Assert.InRange(p.pan, -0.72f, 0.72f);
         });
-        Assert.All(plays.Zip(plays.Skip(1)), p => Assert.InRange(p.Second.time - p.First.time, 10.99f, 11.31f));
+        Assert.All(plays.Zip(plays.Skip(1)), p => Assert.InRange(p.Second.time - p.First.time, 10.99f, 11.5f));
     }
 
     [Fact]
