@@ -19,8 +19,6 @@ public class BehaviourTests : GameTest
         public override void DoEffect() => effects++;
     }
 
-    static Transform[] Named(string name) => Object.FindObjectsOfType<Transform>().Where(t => t.name == name).ToArray();
-
     [Fact]
     public void MovingPropDriftsNearItsAnchorOnFreeAxes()
     {
@@ -53,7 +51,7 @@ public class BehaviourTests : GameTest
         ghost.GetComponent<Damagable>().TakeDamage(0f, Vector3.forward, attacker);
         ghost.GetComponent<Damagable>().TakeDamage(30f, Vector3.forward, attacker);
         Assert.Equal(70f, attacker.data.healthHandler.health);
-        Assert.Single(Named("GhostKiddiesReflectSFX"));
+        Assert.Single(Mod.Named("GhostKiddiesReflectSFX"));
     }
 
     [Fact]
@@ -157,15 +155,15 @@ public class BehaviourTests : GameTest
         int shown = 0;
         pupil.delayedEvent.AddListener(() => shown++);
         Mod.Frames(6f);
-        Assert.Empty(Named("ShikigamiObject"));
+        Assert.Empty(Mod.Named("ShikigamiObject"));
 
         ServiceLocator.GetService<GameStateManager>().GameState = GameState.GameActive;
         Mod.Frames(4.9f);
-        Assert.Empty(Named("ShikigamiObject"));
+        Assert.Empty(Mod.Named("ShikigamiObject"));
         Assert.False(pupil.gameObject.activeSelf);
         Mod.Frames(0.2f);
-        Assert.Equal(10, Named("ShikigamiObject").Length);
-        Assert.All(Named("ShikigamiObject"), s => Assert.InRange((s.position - watcher.transform.position).magnitude, 0f, 25f));
+        Assert.Equal(10, Mod.Named("ShikigamiObject").Length);
+        Assert.All(Mod.Named("ShikigamiObject"), s => Assert.InRange((s.position - watcher.transform.position).magnitude, 0f, 25f));
         Assert.True(watcher.GetComponent<AudioSource>().isPlaying);
         Assert.True(pupil.gameObject.activeSelf);
         Assert.Equal(1, shown);
@@ -222,14 +220,14 @@ public class BehaviourTests : GameTest
         Mod.LoadScene();
         ServiceLocator.GetService<GameStateManager>().GameState = GameState.GameActive;
         Mod.Frames(5.1f);
-        GameObject shikigami = Named("ShikigamiObject")[0].gameObject;
+        GameObject shikigami = Mod.Named("ShikigamiObject")[0].gameObject;
         Unit unit = Mod.MakeUnit(Vector3.zero), dead = Mod.MakeUnit(Vector3.zero);
         dead.data.Dead = true;
 
         shikigami.SendMessage("OnCollisionEnter", new Collision { transform = unit.transform });
         shikigami.SendMessage("OnCollisionEnter", new Collision { transform = unit.transform });
         Assert.InRange(unit.data.healthHandler.health, 80f, 90f);
-        Assert.Single(Named("Splash"));
+        Assert.Single(Mod.Named("Splash"));
         Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.name == "Effect/Candlehead" && s.isPlaying);
         CountingEffect effect = unit.GetComponentInChildren<CountingEffect>();
         Assert.Equal((1, 1), (effect.pings, effect.effects));

@@ -56,7 +56,7 @@ public class LoaderTests : GameTest
     {
         Mod.Start(new GameObject("SecretProp_OrigamiPlayground"));
         foreach (string scene in new[] { "02_Lvl3_Farmer_Snow_VC", "02_Lvl3_Farmer_Snow_VC_Night", Mod.Playground }) Mod.LoadScene(scene);
-        Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "SecretProp_OrigamiPlayground");
+        Assert.Single(Mod.Named("SecretProp_OrigamiPlayground"));
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using BepInEx;
 using Landfall.TABS;
@@ -57,6 +58,9 @@ static class Mod
         pupil.transform.parent = watcher.transform;
         return watcher;
     }
+
+    // The scene objects of that name.
+    public static Transform[] Named(string name) => UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == name).ToArray();
 
     public static AudioClip Clip(string name) => AudioClip.Create(name, 1000, 1, 1000, false);
 
