@@ -124,8 +124,13 @@ public class BehaviourTests : GameTest
 
         water.SendMessage("OnTriggerExit", log.GetComponent<Collider>());
         Object.Destroy(leaf.gameObject);
-        log.velocity = leaf.velocity = new Vector3(0f, 0f, 8f);
+        Rigidbody raft = Mod.Make("Raft", typeof(Rigidbody), typeof(Collider), typeof(Collider)).GetComponent<Rigidbody>();
+        Collider[] raftColliders = raft.gameObject.GetComponentsInChildren<Collider>();
+        foreach (Collider collider in raftColliders) water.SendMessage("OnTriggerEnter", collider);
+        water.SendMessage("OnTriggerExit", raftColliders[0]);
+        log.velocity = leaf.velocity = raft.velocity = new Vector3(0f, 0f, 8f);
         Mod.Frames(1f);
+        Assert.Equal(0f, raft.velocity.z, 3);
         Assert.Equal(new Vector3(0f, 0f, 8f), log.velocity);
         Assert.Equal(new Vector3(0f, 0f, 8f), leaf.velocity);
     }
@@ -193,6 +198,13 @@ public class BehaviourTests : GameTest
             Assert.InRange(p.pan, -0.72f, 0.72f);
         });
         Assert.All(plays.Zip(plays.Skip(1)), p => Assert.InRange(p.Second.time - p.First.time, 10.99f, 11.5f));
+
+        source.gameObject.SetActive(false);
+        Engine.RunFrame();
+        source.clip = null;
+        source.gameObject.SetActive(true);
+        player.StartPlaying();
+        Assert.NotNull(source.clip);
     }
 
     [Fact]

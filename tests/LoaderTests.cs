@@ -60,11 +60,9 @@ public class LoaderTests : GameTest
     }
 
     [Fact]
-    public void SetupFailureIsLoggedOnlyWithDebug()
+    public void SetupFailureIsLoggedWithoutDebug()
     {
         Mod.Start();
-        Assert.DoesNotContain("SceneLoaded failed", Mod.Log(() => Mod.LoadScene("02_Lvl3_Farmer_Snow_VC")));
-        Loader.enableDebug = true;
         Assert.Contains("SceneLoaded failed", Mod.Log(() => Mod.LoadScene("02_Lvl3_Farmer_Snow_VC")));
     }
 

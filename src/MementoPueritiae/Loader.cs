@@ -159,9 +159,9 @@ namespace MementoPueritiae
             }
             catch (System.Exception ex)
             {
-                // Any failure in setup is only logged, and only when enableDebug is on, so a
-                // broken scene setup is silent by default.
-                LogError($"SceneLoaded failed: {ex}");
+                // A failure in setup skips the rest of it and is always logged, whatever
+                // enableDebug says.
+                Debug.LogError($"{modTitle} [Error] :SceneLoaded failed: {ex}");
             }
         }
 

@@ -29,6 +29,7 @@ namespace MementoPueritiaeScripts
         private AudioSource source;
         private Coroutine playRoutine;
         private Vector3 originalPosition;
+        private bool resumeOnEnable;
 
         void Awake()
         {
@@ -47,6 +48,20 @@ namespace MementoPueritiaeScripts
             // This guard stops a second call from running two sequences on one source.
             if (playRoutine == null)
                 playRoutine = StartCoroutine(PlayAmbientSequence());
+        }
+
+        // Disabling the object ends the routine, so it is stopped here and started again when
+        // the object is enabled.
+        void OnDisable()
+        {
+            resumeOnEnable = playRoutine != null;
+            StopPlaying();
+        }
+
+        void OnEnable()
+        {
+            if (resumeOnEnable)
+                StartPlaying();
         }
 
         public void StopPlaying()

@@ -128,8 +128,8 @@ namespace MementoPueritiaeScripts
         }
     }
     /// <summary>
-    /// Trigger zone that slows every body inside it and gives it a push at random intervals along
-    /// floatDirection, and toward its target for units.
+    /// Trigger zone that slows every body inside it, save those on the ignore layer, and gives it a
+    /// push at random intervals along floatDirection, and toward its target for units.
     /// </summary>
     public class UnderwaterFloatZone : MonoBehaviour
     {
@@ -142,6 +142,7 @@ namespace MementoPueritiaeScripts
         public float veloDemultiplier = 0.5f;
 
         readonly Dictionary<Rigidbody, float> nextSwimTime = new Dictionary<Rigidbody, float>();
+        readonly Dictionary<Rigidbody, int> collidersInside = new Dictionary<Rigidbody, int>();
         public Vector3 floatDirection = Vector3.up;
 
 
@@ -169,6 +170,7 @@ namespace MementoPueritiaeScripts
                     bodies.RemoveAt(i);
                     phaseOffset.Remove(rb);
                     nextSwimTime.Remove(rb);
+                    collidersInside.Remove(rb);
                     continue;
                 }
                 
@@ -212,9 +214,11 @@ namespace MementoPueritiaeScripts
         void OnTriggerEnter(Collider other)
         {
             var rb = other.attachedRigidbody;
-            if (rb == null) return;
+            if (rb == null || rb.gameObject.layer == ignoreLayer) return;
 
-            // A unit with many colliders on one Rigidbody is added only once.
+            // A unit with many colliders on one Rigidbody is added only once, and its colliders
+            // inside are counted so it stays until the last one leaves.
+            collidersInside[rb] = collidersInside.TryGetValue(rb, out int count) ? count + 1 : 1;
             if (!bodies.Contains(rb))
             {
                 bodies.Add(rb);
@@ -230,6 +234,12 @@ namespace MementoPueritiaeScripts
             var rb = other.attachedRigidbody;
             if (rb == null) return;
 
+            if (collidersInside.TryGetValue(rb, out int count) && count > 1)
+            {
+                collidersInside[rb] = count - 1;
+                return;
+            }
+            collidersInside.Remove(rb);
             bodies.Remove(rb);
             phaseOffset.Remove(rb);
             nextSwimTime.Remove(rb);
