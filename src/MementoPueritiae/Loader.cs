@@ -56,8 +56,8 @@ namespace MementoPueritiae
                     {
                         GameObject go = bodies[i].gameObject;
                         MovingPropBehaviour moving = go.GetComponent<MovingPropBehaviour>();
-                        GhostKiddiesReflectDamageBehaviour ghostKiddier = go.GetComponent<GhostKiddiesReflectDamageBehaviour>();
-                        PeripheralCryptidBehaviour peri = go.GetComponent<PeripheralCryptidBehaviour>();
+                        GhostKiddiesReflectDamageBehaviour ghostKiddies = go.GetComponent<GhostKiddiesReflectDamageBehaviour>();
+                        PeripheralCryptidBehaviour cryptid = go.GetComponent<PeripheralCryptidBehaviour>();
                         if (go.name.StartsWith("MovingProp_MEPU") && !moving)
                         {
                             
@@ -66,7 +66,7 @@ namespace MementoPueritiae
                             go.AddComponent<MovingPropBehaviour>();
                             if (go.name.Contains("MovingProp_MEPU_CreepyAdultDoll")) go.AddComponent<ObjectFaceCameraYOnlyBehaviour>();
                         }
-                        if (go.name.StartsWith("GhostKiddies_MEPU") && !ghostKiddier)
+                        if (go.name.StartsWith("GhostKiddies_MEPU") && !ghostKiddies)
                         {
                             // keepRig leaves the Rigidbody in place (only made kinematic) so the
                             // ghost can still take hits for the reflect behaviour.
@@ -74,7 +74,7 @@ namespace MementoPueritiae
                             go.AddComponent<ObjectFaceCameraYOnlyBehaviour>();
                             go.AddComponent<GhostKiddiesReflectDamageBehaviour>().indicationObject = (GameObject)assetsBundle.LoadAsset("GhostKiddiesReflectSFX");   
                         }
-                        if (go.name.StartsWith("PeriCryptid_MEPU") && !peri)
+                        if (go.name.StartsWith("PeriCryptid_MEPU") && !cryptid)
                         {
                             // The Rigidbody is removed before the cryptid behaviour is added, so
                             // the figure is never moved by physics.
@@ -124,26 +124,26 @@ namespace MementoPueritiae
                         GameObject go = audioSource.gameObject;
                         if (go.name == "RandomAmbienceSFX")
                         {
-                            AmbientRandomPlayer abPlayer = go.AddComponent<AmbientRandomPlayer>();
-                            abPlayer.enableSpatialRandomization = true;
+                            AmbientRandomPlayer ambiencePlayer = go.AddComponent<AmbientRandomPlayer>();
+                            ambiencePlayer.enableSpatialRandomization = true;
                             // The ambience plays at a base interval of 10 s with a random range of
                             // 30, at 0.03 volume, so laughs stay quiet and irregular.
-                            abPlayer.randomIntervalRange = 30;
-                            abPlayer.volumeVariance = 0.025f;
-                            abPlayer.spatialIntensity = 0.9f;
-                            abPlayer.stereoPanRange = 0.8f;
-                            abPlayer.pitchVariance = 0.4f;
-                            abPlayer.clipsPerSequence = 2;
-                            abPlayer.loopSequence = true;
-                            abPlayer.playOnStart = true;
-                            abPlayer.spatialRadius = 10f;
-                            abPlayer.allowRepeats = true;
-                            abPlayer.baseVolume = .03f;
-                            abPlayer.baseInterval = 10f;
-                            abPlayer.basePitch = 1f;
+                            ambiencePlayer.randomIntervalRange = 30;
+                            ambiencePlayer.volumeVariance = 0.025f;
+                            ambiencePlayer.spatialIntensity = 0.9f;
+                            ambiencePlayer.stereoPanRange = 0.8f;
+                            ambiencePlayer.pitchVariance = 0.4f;
+                            ambiencePlayer.clipsPerSequence = 2;
+                            ambiencePlayer.loopSequence = true;
+                            ambiencePlayer.playOnStart = true;
+                            ambiencePlayer.spatialRadius = 10f;
+                            ambiencePlayer.allowRepeats = true;
+                            ambiencePlayer.baseVolume = .03f;
+                            ambiencePlayer.baseInterval = 10f;
+                            ambiencePlayer.basePitch = 1f;
                             // Clips are looked up by name; a name missing from the bundle leaves a
                             // null entry in the list.
-                            abPlayer.audioClips = new List<AudioClip>() {
+                            ambiencePlayer.audioClips = new List<AudioClip>() {
                                 (AudioClip)assetsBundle.LoadAsset("BabyGiggle1"),
                                 (AudioClip)assetsBundle.LoadAsset("BabyGiggle2"),
                                 (AudioClip)assetsBundle.LoadAsset("BabyGiggle3"),

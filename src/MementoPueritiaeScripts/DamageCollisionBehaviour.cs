@@ -17,7 +17,7 @@ namespace MementoPueritiaeScripts
         public float damageMin = 100f;
         public float damageMax = 200f;
 
-        private float timer = 0.2f;
+        private float hitCooldown = 0.2f;
         private SoundPlayer soundPlayer;
         private float nextHitTime;
 
@@ -35,7 +35,7 @@ namespace MementoPueritiaeScripts
             {
                 // One cooldown covers all units and is set only on a valid hit, so a second unit
                 // touched within 0.2 s takes no damage.
-                nextHitTime = Time.time + timer;
+                nextHitTime = Time.time + hitCooldown;
 
                 // Uses the hit object's position rather than the actual contact point.
                 var contactPoint = collision.transform.position;

@@ -255,7 +255,7 @@ namespace MementoPueritiaeScripts
         public GameObject pupilObject;
         public float spawnRadius = 25f;
         public int amountToSpawn = 10;
-        private float timer = 5f;
+        private float spawnInterval = 5f;
         public float counter;
         public DelayEvent pupilDelay;
         public AudioSource audioSource;
@@ -269,7 +269,7 @@ namespace MementoPueritiaeScripts
             {
                 
                 counter += Time.deltaTime;
-                if (counter < timer)
+                if (counter < spawnInterval)
                 {
                     return;
                 }
@@ -300,8 +300,8 @@ namespace MementoPueritiaeScripts
                 // it.
                 Vector3 pos = Random.insideUnitSphere * spawnRadius + transform.position;
                 Quaternion rot = Random.rotation;
-                GameObject suikigami = SpawnObject(pos, rot, null);
-                suikigami.transform.localScale = suikigami.transform.localScale * Random.Range(1f, 2f);
+                GameObject shikigami = SpawnObject(pos, rot, null);
+                shikigami.transform.localScale = shikigami.transform.localScale * Random.Range(1f, 2f);
             }
         }
         private void Awake()
