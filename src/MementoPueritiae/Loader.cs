@@ -224,8 +224,7 @@ namespace MementoPueritiae
             }
 
             // Load the AssetBundle from the embedded stream
-            AssetBundle bundle = AssetBundle.LoadFromStream(stream);
-            return bundle;
+            return AssetBundle.LoadFromStream(stream);
         }
 
         /// <summary>

@@ -63,11 +63,9 @@ namespace MementoPueritiaeScripts
 
             // Apply drag manually
             velocity *= Mathf.Clamp01(1f - drag * dt);
-            // Apply constraints
-
+            // Apply constraints: the copied Rigidbody constraints still apply after the body is
+            // destroyed, by zeroing velocity on frozen axes.
             if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) velocity.x = 0f;
-            // The copied Rigidbody constraints still apply after the body is destroyed, by zeroing
-            // velocity on frozen axes.
             if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) velocity.y = 0f;
             if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) velocity.z = 0f;
 
@@ -205,8 +203,7 @@ namespace MementoPueritiaeScripts
 
                     // The next push is 0.8 to 1.2 times swimInterval later, e.g. 0.56 to 0.84 s at
                     // 0.7.
-                    float rand = Random.Range(swimInterval*0.8f, swimInterval*1.2f);
-                    nextSwimTime[rb] = Time.time + rand;
+                    nextSwimTime[rb] = Time.time + Random.Range(swimInterval*0.8f, swimInterval*1.2f);
                 }
             }
         }
@@ -311,12 +308,12 @@ namespace MementoPueritiaeScripts
             // them it throws.
             pupilObject = GetComponentInChildren<ForcePoint>().gameObject;
             pupilDelay = pupilObject.GetComponentInChildren<DelayEvent>();
-            pupilObject.gameObject.SetActive(false);
+            pupilObject.SetActive(false);
 
         }
         private void EnablePupil()
         {
-            pupilObject.gameObject.SetActive(true);
+            pupilObject.SetActive(true);
             pupilDelay.Go();
         }
         private GameObject SpawnObject(Vector3 pos, Quaternion rot, Transform parent)

@@ -10,7 +10,7 @@ namespace MementoPueritiaeScripts
             if (cam)
             {
                 // Forward points straight at the camera, so the object also tilts up or down.
-                base.gameObject.transform.LookAt(cam.transform.position, Vector3.up);
+                transform.LookAt(cam.transform.position, Vector3.up);
             }
         }
     }
